@@ -37,11 +37,12 @@ namespace Prinerio.Storefront.Connector.Common.Staging
 			HttpStatusCode.Accepted
 		};
 
-		protected static string SendAndValidateResponse(WebRequest request)
+		protected static string SendAndValidateResponse(WebRequest request, bool bodyWritten = false)
 		{
 			// A POST, PUT or DELETE that wrote no body still reports a negative length, so it is
-			// given an explicit length of 0.
-			if (request.Method != HttpMethod.Get.Method && request.ContentLength < 0)
+			// given an explicit length of 0. Once a body is written the length can no longer be
+			// set, and under Mono the getter still reads -1, so a caller that wrote one says so.
+			if (!bodyWritten && request.Method != HttpMethod.Get.Method && request.ContentLength < 0)
 			{
 				request.ContentLength = 0;
 			}

@@ -99,7 +99,7 @@ namespace Prinerio.Storefront.Connector.Common.Staging
 				SerializeToStream(stagingDocument, stream);
 			}
 
-			SendAndValidateResponse(request);
+			SendAndValidateResponse(request, bodyWritten: true);
 		}
 
 		private static void SerializeToStream(StagingDocument stagingDocument, Stream stream)
