@@ -12,6 +12,7 @@ export STAGING_API_STANDIN_PASSWORD="${STAGING_API_STANDIN_PASSWORD:-staging}"
 
 dotnet build stubs/SqlServerStandIn -nologo -v q
 dotnet build stubs/StagingApiStandIn -nologo -v q
+dotnet build examples/StagingExample -nologo -v q
 
 pids=()
 trap 'kill "${pids[@]}" 2>/dev/null || true' EXIT
