@@ -68,6 +68,7 @@ namespace Prinerio.Storefront.Connector.Common.Tests
 
             Assert.Equal(new[] { documents[0].Id, documents[2].Id }, repository.GetAllOfType(StagingType.Product, _store, "erp").Items.Select(d => d.Id));
             Assert.Equal(3, repository.GetAllOfType(StagingType.Product, _store, "search").TotalCount);
+            Assert.Throws<SqlException>(() => repository.MarkAsProcessed(documents[1], "erp"));
         }
 
         [Fact]
