@@ -23,15 +23,7 @@ namespace Prinerio.Storefront.Connector.Common.Tests
         {
             var manager = Manager(ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None));
 
-            var database = manager.GetDatabaseStagingSettings();
-            var api = manager.GetStagingApiSettings();
-
-            Assert.Equal(Named, database.ConnectionString);
-            Assert.Equal(50, database.ReadingChunkSize);
-            Assert.Equal(30, database.CommandTimeout);
-            Assert.Equal(500, database.StagingWritingChunkSize);
-            Assert.Equal("api-user", api.Username);
-            Assert.Equal("api-secret", api.Password);
+            AssertConfiguredValues(manager);
         }
 
         [Fact]
@@ -71,6 +63,12 @@ namespace Prinerio.Storefront.Connector.Common.Tests
             }).Build();
             var manager = new StorefrontCoreCommonConfigurationManager<StorefrontCommonConfigurationSection>(configuration);
 
+            AssertConfiguredValues(manager);
+        }
+
+        /// <summary>The values that App.config and the in-memory configuration both hold.</summary>
+        private static void AssertConfiguredValues(IStorefrontCommonConfigurationManager manager)
+        {
             var database = manager.GetDatabaseStagingSettings();
             var api = manager.GetStagingApiSettings();
 
