@@ -269,8 +269,9 @@ sealed class Engine
                 Query(
                     "SELECT cid + 1 AS colid, name, NULL AS tds_collation_100, " +
                     "CASE WHEN type LIKE 'nvarchar%' THEN 'SQL_Latin1_General_CP1_CI_AS' END AS collation_100 " +
-                    $"FROM pragma_table_info('{table}', '{schema}')",
-                    context);
+                    "FROM pragma_table_info(@table, @schema)",
+                    context,
+                    new Dictionary<string, object> { ["@table"] = table, ["@schema"] = schema });
                 break;
             case "CREATE" when Is(t, 1, "SCHEMA"):
                 NonQuery($"ATTACH ':memory:' AS {t[2]}");
@@ -323,7 +324,7 @@ sealed class Engine
         }
 
         context.RowCount = 0;
-        using var command = Command(Rewrite(tokens, context), context);
+        using var command = Command(Rewrite(tokens, context), context.Variables);
         using var reader = command.ExecuteReader();
         while (reader.Read())
         {
@@ -339,9 +340,9 @@ sealed class Engine
     /// Sends a result set. Columns take their declared types; where SQLite has none (expressions),
     /// the type follows the first value that is not null.
     /// </summary>
-    private void Query(string sql, Context context)
+    private void Query(string sql, Context context, Dictionary<string, object> values = null)
     {
-        using var command = Command(sql, context);
+        using var command = Command(sql, values ?? context.Variables);
         using var reader = command.ExecuteReader();
         var rows = new List<object[]>();
         string[] declared = null;
@@ -573,21 +574,21 @@ sealed class Engine
 
     private int NonQuery(string sql, Context context = null)
     {
-        using var command = Command(sql, context);
+        using var command = Command(sql, context?.Variables);
         return command.ExecuteNonQuery();
     }
 
     private object Scalar(string sql, Context context)
     {
-        using var command = Command(sql, context);
+        using var command = Command(sql, context?.Variables);
         return command.ExecuteScalar();
     }
 
-    private SqliteCommand Command(string sql, Context context = null)
+    private SqliteCommand Command(string sql, Dictionary<string, object> values = null)
     {
         var command = _db.CreateCommand();
         command.CommandText = sql;
-        foreach (var (name, value) in context?.Variables ?? new Dictionary<string, object>())
+        foreach (var (name, value) in values ?? new Dictionary<string, object>())
         {
             command.Parameters.AddWithValue(name, value ?? DBNull.Value);
         }

@@ -64,8 +64,13 @@ sealed class Session
                 Send(writer.ToArray());
             }
         }
-        catch (IOException)
+        catch (Exception e)
         {
+            // A request that the stand-in cannot read ends this connection only.
+            if (e is not IOException)
+            {
+                Console.Error.WriteLine(e);
+            }
         }
         finally
         {
