@@ -533,7 +533,8 @@ sealed class Engine
 
     private List<string> Schemas()
     {
-        using var reader = Command("PRAGMA database_list").ExecuteReader();
+        using var command = Command("PRAGMA database_list");
+        using var reader = command.ExecuteReader();
         var names = new List<string>();
         while (reader.Read())
         {
