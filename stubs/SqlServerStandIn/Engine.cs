@@ -298,8 +298,7 @@ sealed class Engine
                 break;
             case "INSERT" or "UPDATE" or "DELETE":
                 context.RowCount = NonQuery(Rewrite(t, context), context);
-                var code = t[0].ToUpperInvariant() switch { "INSERT" => 0xC3, "DELETE" => 0xC4, _ => 0xC5 };
-                context.Writer.Done(context.Rpc ? 0xFF : 0xFD, 0x11, code, context.RowCount);
+                StatementDone(context, t[0].ToUpperInvariant() switch { "INSERT" => 0xC3, "DELETE" => 0xC4, _ => 0xC5 });
                 break;
             case "CREATE" or "DROP":
                 NonQuery(Rewrite(t, context));
@@ -329,9 +328,10 @@ sealed class Engine
         while (reader.Read())
         {
             context.RowCount++;
+            var values = Values(reader);
             for (var i = 0; i < names.Count; i++)
             {
-                context.Variables[names[i]] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+                context.Variables[names[i]] = values[i];
             }
         }
     }
@@ -351,7 +351,7 @@ sealed class Engine
             declared ??= DeclaredTypes(reader);
             if (!context.Session.FmtOnly)
             {
-                rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
+                rows.Add(Values(reader));
             }
         }
         declared ??= DeclaredTypes(reader);
@@ -382,8 +382,15 @@ sealed class Engine
         {
             context.Writer.Row(columns, row);
         }
-        context.Writer.Done(context.Rpc ? 0xFF : 0xFD, 0x11, 0xC1, rows.Count);
+        StatementDone(context, 0xC1);
     }
+
+    /// <summary>DONE inside a batch, DONEINPROC inside sp_executesql, with the statement's row count.</summary>
+    private static void StatementDone(Context context, int command) =>
+        context.Writer.Done(context.Rpc ? 0xFF : 0xFD, 0x11, command, context.RowCount);
+
+    private static object[] Values(SqliteDataReader reader) =>
+        Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray();
 
     private static string[] DeclaredTypes(SqliteDataReader reader) => Enumerable.Range(0, reader.FieldCount).Select(i =>
     {

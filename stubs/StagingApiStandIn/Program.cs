@@ -59,25 +59,31 @@ IEnumerable<Document> Pending(HttpRequest request)
     var type = (StagingType)Number(request, "stagingType").GetValueOrDefault();
     var group = Text(request, "group");
     var set = Number(request, "set");
+    var storeId = Text(request, "storeId");
+    var processName = Text(request, "processName").ToLowerInvariant();
     return documents.Where(d =>
         d.Type == type
-        && Same(d.StoreId, Text(request, "storeId"))
+        && Same(d.StoreId, storeId)
         && (group.Length == 0 || Same(d.Group, group))
         && (set == null || d.Set == set)
-        && !processed.Contains((d.Id, Text(request, "processName").ToLowerInvariant())));
+        && !processed.Contains((d.Id, processName)));
 }
 
 var staging = app.MapGroup("/api/staging");
 
 staging.MapGet("/GetCount", (HttpRequest request) => Pending(request).Count().ToString());
 
-staging.MapGet("/GetAll", (HttpRequest request) => Results.Json(
-    Pending(request)
-        .Where(d => d.Id > (Number(request, "skipToId") ?? 0))
-        .OrderBy(d => d.Id)
-        .Take(Number(request, "take") ?? int.MaxValue)
-        .ToList(),
-    new System.Text.Json.JsonSerializerOptions()));
+staging.MapGet("/GetAll", (HttpRequest request) =>
+{
+    var skipToId = Number(request, "skipToId") ?? 0;
+    return Results.Json(
+        Pending(request)
+            .Where(d => d.Id > skipToId)
+            .OrderBy(d => d.Id)
+            .Take(Number(request, "take") ?? int.MaxValue)
+            .ToList(),
+        new System.Text.Json.JsonSerializerOptions());
+});
 
 staging.MapPut("/MarkAsProcessed", (HttpRequest request) =>
 {
@@ -88,7 +94,8 @@ staging.MapPut("/MarkAsProcessed", (HttpRequest request) =>
 staging.MapDelete("/RemoveAllOfType", (HttpRequest request) =>
 {
     var type = Enum.Parse<StagingType>(Text(request, "stagingType"));
-    var removed = documents.Where(d => d.Type == type && Same(d.StoreId, Text(request, "storeId"))).Select(d => d.Id).ToHashSet();
+    var storeId = Text(request, "storeId");
+    var removed = documents.Where(d => d.Type == type && Same(d.StoreId, storeId)).Select(d => d.Id).ToHashSet();
     documents.RemoveAll(d => removed.Contains(d.Id));
     processed.RemoveWhere(p => removed.Contains(p.Id));
     return Results.NoContent();
@@ -112,25 +119,32 @@ moduleSets.MapPost("/CreateSet", (HttpRequest request) =>
 
 moduleSets.MapPut("/MarkSetAsReadyForProcessing", (HttpRequest request) =>
 {
-    sets.Where(s => s.Id == Number(request, "set")).ToList().ForEach(s => s.Ready = true);
+    var id = Number(request, "set");
+    sets.Where(s => s.Id == id).ToList().ForEach(s => s.Ready = true);
     return Results.NoContent();
 });
 
 moduleSets.MapPut("/MarkSetAsProcessed", (HttpRequest request) =>
 {
-    if (sets.Any(s => s.Id == Number(request, "set") && Same(s.Group, Text(request, "group"))))
+    var id = Number(request, "set");
+    var group = Text(request, "group");
+    if (sets.Any(s => s.Id == id && Same(s.Group, group)))
     {
-        setsProcessed.Add((Number(request, "set").Value, Text(request, "module").ToLowerInvariant()));
+        setsProcessed.Add((id.Value, Text(request, "module").ToLowerInvariant()));
     }
     return Results.NoContent();
 });
 
 // The lowest ready set of the group that the module has not processed, or -1.
 moduleSets.MapGet("/GetCurrentSet", (HttpRequest request) =>
-    (sets
-        .Where(s => s.Ready && Same(s.Group, Text(request, "group")) && !setsProcessed.Contains((s.Id, Text(request, "module").ToLowerInvariant())))
+{
+    var group = Text(request, "group");
+    var module = Text(request, "module").ToLowerInvariant();
+    return (sets
+        .Where(s => s.Ready && Same(s.Group, group) && !setsProcessed.Contains((s.Id, module)))
         .Select(s => (int?)s.Id)
-        .Min() ?? -1).ToString());
+        .Min() ?? -1).ToString();
+});
 
 Console.WriteLine($"Staging API stand-in listening on http://127.0.0.1:{port}/api/staging and /api/moduleset");
 app.Run($"http://127.0.0.1:{port}");
