@@ -85,7 +85,7 @@ namespace Prinerio.Storefront.Connector.Common.Staging
 			SendAndValidateResponse(
 				CreateAuthorizedRequest(
 					HttpMethod.Delete,
-					$"{BaseUri}/RemoveAllOfType?stagingType={stagingType}&storeId={storeId}"));
+					$"{BaseUri}/RemoveAllOfType?stagingType={(int)stagingType}&storeId={storeId}"));
 		}
 
 		public void Save(StagingDocument stagingDocument)

@@ -93,7 +93,7 @@ staging.MapPut("/MarkAsProcessed", (HttpRequest request) =>
 
 staging.MapDelete("/RemoveAllOfType", (HttpRequest request) =>
 {
-    var type = Enum.Parse<StagingType>(Text(request, "stagingType"));
+    var type = (StagingType)Number(request, "stagingType").GetValueOrDefault();
     var storeId = Text(request, "storeId");
     var removed = documents.Where(d => d.Type == type && Same(d.StoreId, storeId)).Select(d => d.Id).ToHashSet();
     documents.RemoveAll(d => removed.Contains(d.Id));
