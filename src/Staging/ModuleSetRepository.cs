@@ -176,7 +176,8 @@ SELECT CAST(SCOPE_IDENTITY() AS int)",
             {
                 connection.Execute(
                     "UPDATE [storefront].[ModuleSet] SET [Ready] = 1 WHERE [Id] = @Set",
-                    new { Set = set }
+                    new { Set = set },
+                    commandTimeout: _databaseStagingSettings.CommandTimeout
                 );
             }
         }
