@@ -137,13 +137,13 @@ END", new
         {
             if (string.IsNullOrEmpty(_databaseStagingSettings.ConnectionString))
             {
-                throw new Staging.InvalidConfigurationException($"Invalid configuration for databaseStagingSettings.ConnectionString");
+                throw new InvalidConfigurationException("Invalid configuration for databaseStagingSettings.ConnectionString");
             }
             if (_databaseStagingSettings.CommandTimeout.HasValue)
             {
                 if (_databaseStagingSettings.CommandTimeout < 0)
                 {
-                    throw new Staging.InvalidConfigurationException($"Invalid configuration for databaseStagingSettings.CommandTimeout. Value must be 0 or greater");
+                    throw new InvalidConfigurationException("Invalid configuration for databaseStagingSettings.CommandTimeout. Value must be 0 or greater");
                 }
             }
         }
