@@ -153,7 +153,7 @@ WHERE
         {
             using (var connection = _connectionFactory.CreateAndOpen(_databaseStagingSettings.ConnectionString))
             {
-                int set = connection.QuerySingle<int>(
+                return connection.QuerySingle<int>(
                     @"
 INSERT INTO [storefront].[ModuleSet] ([Group],[Ready])
 VALUES (@Group, 0);
@@ -161,8 +161,6 @@ SELECT CAST(SCOPE_IDENTITY() AS int)",
                     new { Group = group },
                     commandTimeout: _databaseStagingSettings.CommandTimeout
                 );
-
-                return set;
             }
         }
 
