@@ -26,10 +26,7 @@ namespace Prinerio.Storefront.Connector.Common.Settings
 
 			var section = _configuration.GetSection("storefront:databaseStaging");
 
-			_databaseStagingSettings =
-				_configuration
-					.GetSection("storefront:databaseStaging")
-						.Get<DatabaseStagingSettings>();
+			_databaseStagingSettings = section.Get<DatabaseStagingSettings>();
 
 			// A non-empty connectionStringName overrides any bound ConnectionString with the named
 			// entry from the connection strings section.
