@@ -2,9 +2,7 @@
  * Holds the staging database values that are bound from configuration, whose ConnectionString may
  * be replaced by a named connection string.
  */
-using Microsoft.Extensions.Configuration;
 using System;
-using System.Data.SqlClient;
 
 namespace Prinerio.Storefront.Connector.Common.Settings
 {
