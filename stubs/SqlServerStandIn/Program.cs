@@ -1,7 +1,7 @@
 /*
  * SQL Server stand-in (a test double, not SQL Server) for the library's tests and example. It
  * listens on 127.0.0.1 at the port given as its first argument, else in SQLSERVER_STANDIN_PORT,
- * else 14330, speaks the part of TDS 7.4 that SqlClient uses for the library's jobs (no
+ * else 14330, speaks the part of TDS 7.4 that SqlClient uses for the library's calls (no
  * encryption, any login accepted) and hands the data work to one SQLite database, kept in memory
  * for the stand-in's lifetime and shared by all its connections.
  */

@@ -1,6 +1,6 @@
 /*
  * SQL Server stand-in (a test double, not SQL Server): reading and writing the parts of TDS 7.4
- * that SqlClient uses for the library's jobs: data types, tokens and the login answer.
+ * that SqlClient uses for the library's calls: data types, tokens and the login answer.
  */
 using System.Text;
 
